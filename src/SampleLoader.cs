@@ -1850,8 +1850,7 @@ namespace SampleExplorer
                             bool startLine = true;
                             bool pre_code = false;
                             bool pre_pre = false;
-                            sb.Append(lines[2]);
-                            for (int i = 3; i < lines.Length; i++)
+                            for (int i = 2; i < lines.Length; i++)
                             {
                                 // remove trailing blanks
                                 string ln = lines[i].TrimEnd(new char[0]);
