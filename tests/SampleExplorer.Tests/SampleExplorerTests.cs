@@ -1,0 +1,117 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace SampleExplorer.Tests
+{
+    /// <summary>
+    /// Each test lays out a sample tree in a folder of its own and runs the real window on it in a
+    /// child process (WindowDump), with the folders given relative to that folder. Under Mono,
+    /// MONO_IOMAP maps '\' only in a path that starts at the root, so relative ones use '/'.
+    /// </summary>
+    public class SampleExplorerTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "SampleExplorerTests", Path.GetRandomFileName());
+
+        public SampleExplorerTests()
+        {
+            Directory.CreateDirectory(_root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_root, true);
+        }
+
+        private void Sample(string folder, string readme, bool screenshot, params string[] projectFiles)
+        {
+            string dir = Path.Combine(_root, folder);
+            Directory.CreateDirectory(dir);
+            if (readme != null) File.WriteAllText(Path.Combine(dir, "readme.txt"), readme);
+            if (screenshot) File.WriteAllBytes(Path.Combine(dir, "screenshot.png"), new byte[0]);
+            foreach (string projectFile in projectFiles)
+            {
+                File.WriteAllText(Path.Combine(dir, projectFile), "");
+            }
+        }
+
+        private string Run(params string[] args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath + "\" \"" + String.Join("\" \"", args) + "\"");
+            psi.WorkingDirectory = _root;
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            psi.RedirectStandardError = true;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process child = Process.Start(psi))
+            {
+                string output = child.StandardOutput.ReadToEnd();
+                Assert.True(child.WaitForExit(60000));
+                Assert.True(child.ExitCode == 0, child.StandardError.ReadToEnd() + psi.Arguments);
+                return output;
+            }
+        }
+
+        [Fact]
+        public void Start_TitlesTheWindowFromTheFirstFolderOrTheTitleOption()
+        {
+            Sample("lib/samples/Grid", "Grid\n", true, "Grid2010.csproj");
+
+            string output = Run(_root + "\\lib\\samples");
+            Assert.Contains("title: Samples of samples\n", output);
+            Assert.Contains("product: Product\n", output);
+
+            output = Run("-tWidgets", "lib/samples");
+            Assert.Contains("title: Samples of Widgets\n", output);
+            Assert.Contains("product: Widgets\n", output);
+        }
+
+        [Fact]
+        public void Scan_MergesLanguagesByTitleAndNeedsAScreenshotUnlessNi()
+        {
+            Sample("samples/Grid/CS", "Grid's Demo\n", true, "Grid2010.csproj");
+            Sample("samples/Grid/VB", "Grid's Demo\n", true, "Grid2010.vbproj");
+            Sample("samples/Grid/CS/Nested", "Nested\n", true, "Nested2010.csproj");
+            Sample("samples/Old", "Old\n", true, "Old2008.csproj");
+            Sample("samples/NoReadme", null, true, "NoReadme2010.csproj");
+            Sample("others/Chart", "Chart\n", false, "Chart2010.csproj");
+
+            string output = Run("samples", "others");
+            Assert.Contains("line: Grid's Demo (CS) (VB) | Run C# True | Run VB True | Grid2010.csproj | Grid2010.vbproj\n", output);
+            Assert.Equal(1, output.Split(new string[] { "line: " }, StringSplitOptions.None).Length - 1);
+
+            output = Run("samples", "-ni", "others");
+            Assert.Contains("line: Chart (CS) | Run C# True | Run VB False | Chart2010.csproj | \n", output);
+        }
+
+        [Fact]
+        public void ProjectFile_IsChosenByTemplatePreferenceAndVersion()
+        {
+            string[] tagged = new string[] { "X.csproj", "X2008.csproj", "X2010.csproj", "X2010.vbproj" };
+            Sample("choose/plain", "Plain\n", true, tagged);
+            Sample("choose/pref", "Pref\n", true, tagged);
+            Sample("choose/removed", "Removed\n", true, tagged);
+            Sample("choose/sln", "Sln\n", true, "Y2010.csproj", "Y2010.sln", "Y.cs");
+
+            string output = Run("choose/plain", "-pvb", "choose/pref", "-f*.csproj;~*2010*.csproj", "choose/removed", "-f*.csproj;*.sln", "choose/sln");
+            Assert.Contains("line: Plain (CS) | Run C# True | Run VB False | X2010.csproj | \n", output);
+            Assert.Contains("line: Pref (VB) | Run C# False | Run VB True |  | X2010.vbproj\n", output);
+            Assert.Contains("line: Removed (CS) | Run C# True | Run VB False | X2008.csproj | \n", output);
+            Assert.Contains("line: Sln (CS) | Run C# True | Run VB False | Y2010.sln | \n", output);
+
+            output = Run("-v8", "-f*.csproj", "choose/plain");
+            Assert.Contains("line: Plain (CS) | Run C# True | Run VB False | X.csproj | \n", output);
+        }
+
+        [Fact]
+        public void Show_ReadmeKeepsCodeAndPreLinesAndJoinsTheRest()
+        {
+            Sample("samples/Grid", "Grid\nskipped\nShows a grid.\nIt has rows.\n<code>\nint x = 1;\n  y();\n</code>\n\n<pre>a\nb</pre> c\n  indented\nThe end.\n", true, "Grid2010.csproj");
+
+            string output = Run("samples");
+            Assert.Contains("readme: Shows a grid. It has rows.\\nint x = 1;\\n  y();\\n\\n\\na\\nb c\\n  indented\\nThe end.\n", output);
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace SampleExplorer.Tests
+{
+    /// <summary>
+    /// The child process that the tests start, since SampleLoader reads the process's own command
+    /// line: it opens the real main window, selects each line in turn and prints what it shows.
+    /// </summary>
+    public static class WindowDump
+    {
+        public static int Main(string[] args)
+        {
+            MainRibbonForm form = new MainRibbonForm();
+            DataTable table = (DataTable)typeof(MainRibbonForm).GetField("_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            List<Control> controls = new List<Control>();
+            Collect(form, controls);
+            Console.WriteLine("title: " + form.Text);
+            ListBox list = null;
+            foreach (Control control in controls)
+            {
+                if (control is Label) Console.WriteLine("product: " + control.Text);
+                if (control is ListBox) list = (ListBox)control;
+            }
+            for (int i = 0; i < list.Items.Count; i++)
+            {
+                list.SelectedIndex = i;
+                // ListLine is internal to the program, so its row indexes are read by reflection.
+                object line = list.SelectedItem;
+                int csrow = (int)line.GetType().GetField("csrow").GetValue(line);
+                DataRow row = table.Rows[csrow >= 0 ? csrow : (int)line.GetType().GetField("vbrow").GetValue(line)];
+                string shown = "line: " + line;
+                foreach (Control control in controls)
+                {
+                    if (control is Button) shown += " | " + control.Text + " " + control.Enabled;
+                }
+                Console.WriteLine(shown + " | " + FileName(row["CSProjFile"]) + " | " + FileName(row["VBProjFile"]));
+                foreach (Control control in controls)
+                {
+                    if (control is TextBox) Console.WriteLine("readme: " + control.Text.Replace("\n", "\\n"));
+                }
+            }
+            return 0;
+        }
+
+        private static string FileName(object path)
+        {
+            string ret_str = path as string;
+            return ret_str.Substring(ret_str.LastIndexOfAny(new char[] { '/', '\\' }) + 1);
+        }
+
+        private static void Collect(Control parent, List<Control> found)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                found.Add(control);
+                Collect(control, found);
+            }
+        }
+    }
+}
