@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace SampleExplorer.Tests
@@ -9,11 +11,13 @@ namespace SampleExplorer.Tests
     /// <summary>
     /// Each test lays out a sample tree in a folder of its own and runs the real window on it in a
     /// child process (WindowDump), with the folders given relative to that folder. Under Mono,
-    /// MONO_IOMAP maps '\' only in a path that starts at the root, so relative ones use '/'.
+    /// MONO_IOMAP maps '\' only in a path that starts at the root, so relative ones use '/'. The
+    /// child's registry is a folder of the test's own (MONO_REGISTRY_PATH), empty until Register.
     /// </summary>
     public class SampleExplorerTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "SampleExplorerTests", Path.GetRandomFileName());
+        private readonly Dictionary<string, string> _environment = new Dictionary<string, string>();
 
         public SampleExplorerTests()
         {
@@ -37,6 +41,42 @@ namespace SampleExplorer.Tests
             }
         }
 
+        /// <summary>
+        /// Writes a string value as Mono's registry keeps it: one folder a key, in lower case.
+        /// </summary>
+        private void Register(string key, string name, string value)
+        {
+            string dir = Path.Combine(_root, "registry/LocalMachine/" + key.ToLower().Replace('\\', '/'));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "values.xml"), "<values><value name=\"" + name + "\" type=\"string\">" + value + "</value></values>");
+        }
+
+        /// <summary>
+        /// Puts copies of the stand-in for Visual Studio, built beside the tests, into a folder.
+        /// </summary>
+        private void Install(string folder, params string[] names)
+        {
+            Directory.CreateDirectory(Path.Combine(_root, folder));
+            foreach (string name in names)
+            {
+                File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "devenv.exe"), Path.Combine(_root, folder, name));
+            }
+        }
+
+        /// <summary>
+        /// The stand-in runs on after the window has closed: waits until its log holds a line.
+        /// </summary>
+        private string Log(string path, string line)
+        {
+            string log = "";
+            for (int i = 0; i < 300 && !log.Contains(line); i++)
+            {
+                Thread.Sleep(100);
+                if (File.Exists(Path.Combine(_root, path))) log = File.ReadAllText(Path.Combine(_root, path));
+            }
+            return log;
+        }
+
         private string Run(params string[] args)
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath + "\" \"" + String.Join("\" \"", args) + "\"");
@@ -45,6 +85,11 @@ namespace SampleExplorer.Tests
             psi.RedirectStandardOutput = true;
             psi.RedirectStandardError = true;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_root, "registry");
+            foreach (KeyValuePair<string, string> variable in _environment)
+            {
+                psi.EnvironmentVariables[variable.Key] = variable.Value;
+            }
             using (Process child = Process.Start(psi))
             {
                 string output = child.StandardOutput.ReadToEnd();
@@ -112,6 +157,40 @@ namespace SampleExplorer.Tests
 
             string output = Run("samples");
             Assert.Contains("readme: Shows a grid. It has rows.\\nint x = 1;\\n  y();\\n\\n\\na\\nb c\\n  indented\\nThe end.\n", output);
+        }
+
+        [Fact]
+        public void Open_RunGivesTheIdeTheRowsProjectFileOrSaysThatNoneWasFound()
+        {
+            Sample("samples/Grid/CS", "Grid\n", true, "Grid2010.csproj");
+            Sample("samples/Grid/VB", "Grid\n", true, "Grid2010.vbproj");
+
+            string output = Run("samples");
+            Assert.Contains("line: Grid (CS) (VB) | Run C# True | Run VB True | Grid2010.csproj | Grid2010.vbproj\n", output);
+            Assert.Equal(2, output.Split(new string[] { "dialog: Unable to Launch sample.\n" }, StringSplitOptions.None).Length - 1);
+
+            // The tools variable of VS 2010 names Common7\Tools; the IDE is beside it in Common7\IDE.
+            Install("VS/Common7/IDE", "devenv.exe");
+            _environment["VS100COMNTOOLS"] = _root + "\\VS\\Common7\\Tools\\";
+            output = Run("samples");
+            Assert.DoesNotContain("dialog:", output);
+            Assert.Contains("samples/Grid/CS/Grid2010.csproj\n", Log("VS/Common7/IDE/devenv.log", "csproj"));
+            Assert.Contains("samples/Grid/VB/Grid2010.vbproj\n", Log("VS/Common7/IDE/devenv.log", "vbproj"));
+        }
+
+        [Fact]
+        public void Open_ExpressAlternatesOpenTheirOwnLanguage()
+        {
+            Sample("samples/Grid/CS", "Grid\n", true, "Grid2010.csproj");
+            Sample("samples/Grid/VB", "Grid\n", true, "Grid2010.vbproj");
+            // An Express edition registers its folder, which holds no devenv.exe.
+            Install("Express", "VCSExpress.exe", "VBExpress.exe");
+            Register("SOFTWARE\\Wow6432Node\\Microsoft\\VCSExpress\\10.0", "InstallDir", _root + "/Express");
+
+            string output = Run("-aVCSExpress.exe;VBExpress.exe", "samples");
+            Assert.DoesNotContain("dialog:", output);
+            Assert.Equal("samples/Grid/CS/Grid2010.csproj\n", Log("Express/VCSExpress.log", "csproj"));
+            Assert.Equal("samples/Grid/VB/Grid2010.vbproj\n", Log("Express/VBExpress.log", "vbproj"));
         }
     }
 }

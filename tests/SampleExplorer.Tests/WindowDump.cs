@@ -8,7 +8,8 @@ namespace SampleExplorer.Tests
 {
     /// <summary>
     /// The child process that the tests start, since SampleLoader reads the process's own command
-    /// line: it opens the real main window, selects each line in turn and prints what it shows.
+    /// line: it opens the real main window, selects each line in turn, prints what it shows and
+    /// clicks its enabled Run buttons; a message box that a click opens is printed and closed.
     /// </summary>
     public static class WindowDump
     {
@@ -19,6 +20,12 @@ namespace SampleExplorer.Tests
             List<Control> controls = new List<Control>();
             Collect(form, controls);
             Console.WriteLine("title: " + form.Text);
+            // A button is clicked only on a window that is shown.
+            form.Show();
+            Timer closer = new Timer();
+            closer.Interval = 100;
+            closer.Tick += new EventHandler(CloseDialogs);
+            closer.Start();
             ListBox list = null;
             foreach (Control control in controls)
             {
@@ -42,8 +49,31 @@ namespace SampleExplorer.Tests
                 {
                     if (control is TextBox) Console.WriteLine("readme: " + control.Text.Replace("\n", "\\n"));
                 }
+                foreach (Control control in controls)
+                {
+                    if (control is Button && control.Enabled) ((Button)control).PerformClick();
+                }
             }
             return 0;
+        }
+
+        private static void CloseDialogs(object sender, EventArgs e)
+        {
+            List<Form> dialogs = new List<Form>();
+            foreach (Form open in Application.OpenForms)
+            {
+                if (open.Modal) dialogs.Add(open);
+            }
+            foreach (Form dialog in dialogs)
+            {
+                // Mono's message box draws its text from a field of its own, not from a control.
+                foreach (FieldInfo field in dialog.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    string text = field.GetValue(dialog) as string;
+                    if (!String.IsNullOrEmpty(text)) Console.WriteLine("dialog: " + text);
+                }
+                dialog.Close();
+            }
         }
 
         private static string FileName(object path)
