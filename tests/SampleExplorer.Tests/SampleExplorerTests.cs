@@ -17,6 +17,8 @@ namespace SampleExplorer.Tests
     public class SampleExplorerTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "SampleExplorerTests", Path.GetRandomFileName());
+        // xunit runs a shadow copy of the tests, so the built file is found through CodeBase.
+        private static readonly string _testExe = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
         private readonly Dictionary<string, string> _environment = new Dictionary<string, string>();
 
         public SampleExplorerTests()
@@ -59,7 +61,7 @@ namespace SampleExplorer.Tests
             Directory.CreateDirectory(Path.Combine(_root, folder));
             foreach (string name in names)
             {
-                File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "devenv.exe"), Path.Combine(_root, folder, name));
+                File.Copy(Path.Combine(Path.GetDirectoryName(_testExe), "devenv.exe"), Path.Combine(_root, folder, name));
             }
         }
 
@@ -68,18 +70,19 @@ namespace SampleExplorer.Tests
         /// </summary>
         private string Log(string path, string line)
         {
+            string file = Path.Combine(_root, path);
             string log = "";
             for (int i = 0; i < 300 && !log.Contains(line); i++)
             {
                 Thread.Sleep(100);
-                if (File.Exists(Path.Combine(_root, path))) log = File.ReadAllText(Path.Combine(_root, path));
+                if (File.Exists(file)) log = File.ReadAllText(file);
             }
             return log;
         }
 
         private string Run(params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath + "\" \"" + String.Join("\" \"", args) + "\"");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + _testExe + "\" \"" + String.Join("\" \"", args) + "\"");
             psi.WorkingDirectory = _root;
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
