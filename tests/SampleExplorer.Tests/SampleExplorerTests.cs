@@ -1,9 +1,11 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace SampleExplorer.Tests
@@ -63,6 +65,22 @@ namespace SampleExplorer.Tests
             {
                 File.Copy(Path.Combine(Path.GetDirectoryName(_testExe), "devenv.exe"), Path.Combine(_root, folder, name));
             }
+        }
+
+        /// <summary>
+        /// Compiles a small assembly with the given file version; references are paths under the
+        /// test's folder.
+        /// </summary>
+        private void Build(string path, string fileVersion, string source, params string[] references)
+        {
+            for (int i = 0; i < references.Length; i++)
+            {
+                references[i] = Path.Combine(_root, references[i]);
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_root, path)));
+            CompilerParameters parameters = new CompilerParameters(references, Path.Combine(_root, path));
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "[assembly: System.Reflection.AssemblyFileVersion(\"" + fileVersion + "\")] " + source);
+            Assert.False(results.Errors.HasErrors, path);
         }
 
         /// <summary>
@@ -194,6 +212,38 @@ namespace SampleExplorer.Tests
             Assert.DoesNotContain("dialog:", output);
             Assert.Equal("samples/Grid/CS/Grid2010.csproj\n", Log("Express/VCSExpress.log", "csproj"));
             Assert.Equal("samples/Grid/VB/Grid2010.vbproj\n", Log("Express/VBExpress.log", "vbproj"));
+        }
+
+        [Fact]
+        public void WebSite_RunCopiesTheNamedAssembliesAndTheirReferencesIntoBinUnlessBinHasAHigherVersion()
+        {
+            Sample("samples/Site", "Site\n", true, "Site2010.sln", "Default.aspx.cs");
+            Sample("samples/Site/Pages", null, false);
+            File.WriteAllText(Path.Combine(_root, "samples/Site/Pages/Default.aspx"), "<%@ Page Language=\"C#\" %>\n<%@ Register Assembly=\"C1.Web.X, Version=2.0.0.0\" Namespace=\"C1.Web.X\" TagPrefix=\"c1\" %>\n<html>\n");
+            File.WriteAllText(Path.Combine(_root, "samples/Site/licenses.licx"), "C1.Licensed.Control, C1.Licensed\n");
+            File.WriteAllText(Path.Combine(_root, "samples/Site/web.config"), "<configuration><appSettings><add key=\"SampleExplorerAssemblies\" value=\"C1.Configured\" /></appSettings></configuration>");
+            Build("lib/C1.Base.dll", "2.0.0.0", "public class Base {}");
+            Build("lib/C1.Web.X.dll", "2.0.0.0", "public class X : Base {}", "lib/C1.Base.dll");
+            Build("lib/C1.Licensed.dll", "2.0.0.0", "public class Licensed {}");
+            Build("lib/C1.Configured.dll", "2.0.0.0", "public class Configured {}");
+            // The file version decides, not the write time: Bin's older but higher C1.Web.X stays,
+            // its newer but lower C1.Configured is replaced.
+            Build("samples/Site/Bin/C1.Web.X.dll", "3.0.0.0", "public class X {}");
+            Build("samples/Site/Bin/C1.Configured.dll", "1.0.0.0", "public class Configured {}");
+            File.SetLastWriteTime(Path.Combine(_root, "samples/Site/Bin/C1.Web.X.dll"), new DateTime(2000, 1, 1));
+            File.SetLastWriteTime(Path.Combine(_root, "samples/Site/Bin/C1.Configured.dll"), DateTime.Now.AddDays(1));
+            // As on Windows, the registered folder ends in '\'.
+            Register("SOFTWARE\\Microsoft\\.NETFramework\\v4.0.30319\\AssemblyFoldersEx\\C1", "", _root + "/lib\\");
+            Install("VS/Common7/IDE", "devenv.exe");
+            _environment["VS100COMNTOOLS"] = _root + "\\VS\\Common7\\Tools\\";
+
+            string output = Run("samples");
+            Assert.DoesNotContain("dialog:", output);
+            Assert.Equal("samples/Site/Site2010.sln\n", Log("VS/Common7/IDE/devenv.log", "sln"));
+            string bin = Path.Combine(_root, "samples/Site/Bin/");
+            Assert.Equal("3.0.0.0", FileVersionInfo.GetVersionInfo(bin + "C1.Web.X.dll").FileVersion);
+            Assert.Equal("2.0.0.0", FileVersionInfo.GetVersionInfo(bin + "C1.Configured.dll").FileVersion);
+            Assert.True(File.Exists(bin + "C1.Base.dll") && File.Exists(bin + "C1.Licensed.dll"));
         }
     }
 }
