@@ -1961,8 +1961,9 @@ namespace SampleExplorer
                 List<string> mflist = new List<string>();
                 foreach (string projfile in projfiles)
                 {
-                    // The match is a case-sensitive substring test on the full path.
-                    if (projfile.Contains(trigger))
+                    // The match is a case-sensitive substring test on the full path. A null
+                    // trigger, with no IDE year (14.0 or 15.0), matches nothing.
+                    if (trigger != null && projfile.Contains(trigger))
                     {
                         mflist.Add(projfile);
                     }

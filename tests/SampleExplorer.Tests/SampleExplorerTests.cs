@@ -169,6 +169,10 @@ namespace SampleExplorer.Tests
 
             output = Run("-v8", "-f*.csproj", "choose/plain");
             Assert.Contains("line: Plain (CS) | Run C# True | Run VB False | X.csproj | \n", output);
+
+            // 15.0 gives no year to match on.
+            output = Run("-v15", "choose/plain");
+            Assert.Contains("line: Plain (CS) | Run C# True | Run VB False | X.csproj | \n", output);
         }
 
         [Fact]
