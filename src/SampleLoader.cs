@@ -1112,6 +1112,7 @@ namespace SampleExplorer
                                         if (globalAssemblyList.ContainsKey(upper_ref))
                                         {
                                             localAssemblyList[upper_ref] = globalAssemblyList[upper_ref];
+                                            addedNew = true;
                                         }
                                         else
                                         {
@@ -1141,6 +1142,7 @@ namespace SampleExplorer
                                 if (localAssemblyList.ContainsKey(asmName) == false)
                                 {
                                     localAssemblyList.Add(asmName, globalAssemblyList[asmName]);
+                                    addedNew = true;
                                 }
                             }
                         }

@@ -226,8 +226,14 @@ namespace SampleExplorer.Tests
             File.WriteAllText(Path.Combine(_root, "samples/Site/Pages/Default.aspx"), "<%@ Page Language=\"C#\" %>\n<%@ Register Assembly=\"C1.Web.X, Version=2.0.0.0\" Namespace=\"C1.Web.X\" TagPrefix=\"c1\" %>\n<html>\n");
             File.WriteAllText(Path.Combine(_root, "samples/Site/licenses.licx"), "C1.Licensed.Control, C1.Licensed\n");
             File.WriteAllText(Path.Combine(_root, "samples/Site/web.config"), "<configuration><appSettings><add key=\"SampleExplorerAssemblies\" value=\"C1.Configured\" /></appSettings></configuration>");
-            Build("lib/C1.Base.dll", "2.0.0.0", "public class Base {}");
+            Build("lib/C1.Core.dll", "2.0.0.0", "public class Core {}");
+            Build("lib/C1.Base.dll", "2.0.0.0", "public class Base { public Core c; }", "lib/C1.Core.dll");
             Build("lib/C1.Web.X.dll", "2.0.0.0", "public class X : Base {}", "lib/C1.Base.dll");
+            // A second site, run after the first, names only C1.Web.Y, which refers to the C1.Web.X
+            // already resolved: X's references, and theirs, are still copied.
+            Sample("samples/Site2", "Site2\n", true, "Site22010.sln", "Default.aspx.cs");
+            File.WriteAllText(Path.Combine(_root, "samples/Site2/Default.aspx"), "<%@ Register Assembly=\"C1.Web.Y\" %>\n");
+            Build("lib/C1.Web.Y.dll", "2.0.0.0", "public class Y { public X x; }", "lib/C1.Web.X.dll", "lib/C1.Base.dll");
             Build("lib/C1.Licensed.dll", "2.0.0.0", "public class Licensed {}");
             Build("lib/C1.Configured.dll", "2.0.0.0", "public class Configured {}");
             // The file version decides, not the write time: Bin's older but higher C1.Web.X stays,
@@ -243,11 +249,12 @@ namespace SampleExplorer.Tests
 
             string output = Run("samples");
             Assert.DoesNotContain("dialog:", output);
-            Assert.Equal("samples/Site/Site2010.sln\n", Log("VS/Common7/IDE/devenv.log", "sln"));
+            Assert.Equal("samples/Site/Site2010.sln\nsamples/Site2/Site22010.sln\n", Log("VS/Common7/IDE/devenv.log", "Site22010.sln"));
             string bin = Path.Combine(_root, "samples/Site/Bin/");
             Assert.Equal("3.0.0.0", FileVersionInfo.GetVersionInfo(bin + "C1.Web.X.dll").FileVersion);
             Assert.Equal("2.0.0.0", FileVersionInfo.GetVersionInfo(bin + "C1.Configured.dll").FileVersion);
-            Assert.True(File.Exists(bin + "C1.Base.dll") && File.Exists(bin + "C1.Licensed.dll"));
+            Assert.True(File.Exists(bin + "C1.Base.dll") && File.Exists(bin + "C1.Core.dll") && File.Exists(bin + "C1.Licensed.dll"));
+            Assert.True(File.Exists(Path.Combine(_root, "samples/Site2/Bin/C1.Core.dll")));
         }
     }
 }
