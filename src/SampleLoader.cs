@@ -990,6 +990,7 @@ namespace SampleExplorer
                                 }
                             }
                         }
+                        sr.Close();
                     }
                 }
             }
