@@ -649,7 +649,7 @@ namespace SampleExplorer
                         string vsInstallDir = regkey.GetValue("15.0").ToString();
                         // A missing SxS key or value throws inside the try and leaves dirpath
                         // null.
-                        dirpath = System.IO.Path.Combine(vsInstallDir, "Common7\\IDE");
+                        dirpath = System.IO.Path.Combine(vsInstallDir, "Common7\\IDE\\");
                     }
                 }
                 catch (Exception) { }
