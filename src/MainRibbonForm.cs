@@ -99,7 +99,8 @@ namespace SampleExplorer
         {
             SampleLoader.ListLine line = _sampleList.SelectedItem as SampleLoader.ListLine;
             DataRow row = null;
-            if (line != null)
+            // A .sln sample with no .cs or .vb file in its folder has no row in either language.
+            if (line != null && (line.csrow >= 0 || line.vbrow >= 0))
             {
                 row = _table.Rows[line.csrow >= 0 ? line.csrow : line.vbrow];
             }

@@ -143,6 +143,7 @@ namespace SampleExplorer.Tests
             Sample("samples/Old", "Old\n", true, "Old2008.csproj");
             Sample("samples/NoReadme", null, true, "NoReadme2010.csproj");
             Sample("others/Chart", "Chart\n", false, "Chart2010.csproj");
+            Sample("others/Site", "Site\n", false, "Site2010.sln");
 
             string output = Run("samples", "others");
             Assert.Contains("line: Grid's Demo (CS) (VB) | Run C# True | Run VB True | Grid2010.csproj | Grid2010.vbproj\n", output);
@@ -150,6 +151,8 @@ namespace SampleExplorer.Tests
 
             output = Run("samples", "-ni", "others");
             Assert.Contains("line: Chart (CS) | Run C# True | Run VB False | Chart2010.csproj | \n", output);
+            // A .sln with no .cs or .vb file beside it is in neither language.
+            Assert.Contains("line: Site | Run C# False | Run VB False\n", output);
         }
 
         [Fact]

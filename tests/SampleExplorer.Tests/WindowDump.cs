@@ -38,13 +38,18 @@ namespace SampleExplorer.Tests
                 // ListLine is internal to the program, so its row indexes are read by reflection.
                 object line = list.SelectedItem;
                 int csrow = (int)line.GetType().GetField("csrow").GetValue(line);
-                DataRow row = table.Rows[csrow >= 0 ? csrow : (int)line.GetType().GetField("vbrow").GetValue(line)];
+                int vbrow = (int)line.GetType().GetField("vbrow").GetValue(line);
                 string shown = "line: " + line;
                 foreach (Control control in controls)
                 {
                     if (control is Button) shown += " | " + control.Text + " " + control.Enabled;
                 }
-                Console.WriteLine(shown + " | " + FileName(row["CSProjFile"]) + " | " + FileName(row["VBProjFile"]));
+                if (csrow >= 0 || vbrow >= 0)
+                {
+                    DataRow row = table.Rows[csrow >= 0 ? csrow : vbrow];
+                    shown += " | " + FileName(row["CSProjFile"]) + " | " + FileName(row["VBProjFile"]);
+                }
+                Console.WriteLine(shown);
                 foreach (Control control in controls)
                 {
                     if (control is TextBox) Console.WriteLine("readme: " + control.Text.Replace("\n", "\\n"));
