@@ -544,7 +544,6 @@ namespace SampleExplorer
                     }
                 }
                 string devPath = null;
-                RegistryKey regkey;
                 if (vsrev != null)
                 {
                     // Builds the name of the tools environment variable from the version. "10.0"
