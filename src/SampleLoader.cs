@@ -1025,7 +1025,7 @@ namespace SampleExplorer
                                     curAttrib = curNode.Attributes["value"];
                                     if (curAttrib != null)
                                     {
-                                        string asmList = (string)curAttrib.Value;
+                                        string asmList = curAttrib.Value;
                                         if (asmList != null && asmList.Length > 0)
                                         {
                                             if (sb.Length > 0)
