@@ -1432,7 +1432,6 @@ namespace SampleExplorer
                 get { return _fileFilter; }
                 set
                 {
-                    vs70 = vs71 = vs80 = vs90 = vs100 = null;
                     vs70 = vs71 = vs80 = vs90 = vs100 = vs110 = vs120 = null;
                     _fileFilter = value;
                 }
