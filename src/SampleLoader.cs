@@ -599,7 +599,7 @@ namespace SampleExplorer
                                     devPath = System.IO.Path.Combine(dirpath, "devenv.exe");
                                 }
                             }
-                            if (devPath == null && _altdevenv.ToLower().Contains("vswinexpress"))
+                            if (devPath == null && altdev.Contains("vswinexpress"))
                             {
                                 dirpath = GetInstallDir(keypath + "VSWinExpress\\" + vsrev);
                                 if (dirpath != null)
