@@ -358,7 +358,7 @@ namespace SampleExplorer
             return false;
         }
 
-         private bool isVB(string projfile)
+        private bool isVB(string projfile)
         {
             if (projfile != null)
             {
